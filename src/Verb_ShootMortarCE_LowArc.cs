@@ -76,8 +76,8 @@ namespace IxviRix
 
             // Convert to Vector3 so that ShotAngle() and ShotRotation() use the correct target position.
             var shiftedTargetPos = new Vector3(this.newTargetLoc.x, 0f, this.newTargetLoc.y);
-            // The target sits at height 0 and the shooter at ShotHeight, so ShotAngle sees a
-            // height difference equal to ShotHeight.
+            // The target sits at height 0 and the shooter at ShotHeight, so ShotAngle sees the
+            // target ShotHeight below the shooter.
             var shooterPos = new Vector3(this.sourceLoc.x, this.ShotHeight, this.sourceLoc.y);
 
             // Recompute shotAngle and shotRotation using the randomized endpoint.
@@ -137,8 +137,8 @@ namespace IxviRix
                 return base.ShotAngle(source, targetPos);
             }
 
-            // Get difference in the height of the shooter and the targeted cell
-            float deltaY = source.y - targetPos.y;
+            // Get the height of the targeted cell over the shooter
+            float deltaY = targetPos.y - source.y;
 
             // Math stuff: apply the arctan approach.
             // θ_low = atan( ( v0^2 - sqrt(v0^4 - g*(g*d^2 + 2*Δy*v0^2)) ) / (g*d) )
