@@ -159,8 +159,7 @@ namespace IxviRix
             // Taking the minus root picks the flatter solution: (100 - 86.6) / 50 gives
             // atan(0.268), about 0.262 radians (15 degrees), while the plus root would give about
             // 75 degrees.
-            float theta = Mathf.Atan((v2 - sqrt) / (g * d));
-            return theta;
+            return Mathf.Atan((v2 - sqrt) / (g * d));
         }
 
     }
